@@ -65,7 +65,7 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely
         /// sourceAttributes are read the same way as options, so their attributes must also sit
         /// under an Attributes member.
         /// </summary>
-        public static HtmlString CymevexVideo(ICymevexMedia cymevexMedia, object options = null, object imageAttributes = null, object sourceAttributes = null, bool useInternalUrl = false)
+        public static HtmlString CymevexVideo(this ICymevexMedia cymevexMedia, object options = null, object imageAttributes = null, object sourceAttributes = null, bool useInternalUrl = false)
         {
             var video = new TagBuilder("video");
             video.Attributes.Add("controls", string.Empty);
@@ -140,7 +140,7 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely
         /// so an Attributes.src cannot replace the computed URL. An Attributes.alt is honoured
         /// because alt is only defaulted after the merge.
         /// </summary>
-        public static HtmlString CymevexImage(ICymevexMedia cymevexMedia, object options = null, bool useInternalUrl = false)
+        public static HtmlString CymevexImage(this ICymevexMedia cymevexMedia, object options = null, bool useInternalUrl = false)
         {
             var url = CymevexMediaUrl(cymevexMedia, GetImageCdnUrl, options, useInternalUrl: useInternalUrl);
             var image = new TagBuilder("img");
@@ -192,7 +192,7 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely
         /// Renders a link whose text is the item's Name. Append HTML-encodes that text, unlike the
         /// raw HTML used for the video children.
         /// </summary>
-        public static HtmlString CymevexMedia(ICymevexMedia cymevexMedia, object options = null, bool useInternalUrl = false)
+        public static HtmlString CymevexMedia(this ICymevexMedia cymevexMedia, object options = null, bool useInternalUrl = false)
         {
             var url = CymevexMediaUrl(cymevexMedia, GetMediaCdnUrl, options, useInternalUrl);
             var anchor = new TagBuilder("a");

@@ -15,6 +15,7 @@ using EPiServer.Logging;
 using EPiServer.PlugIn;
 using EPiServer.Scheduler;
 using EPiServer.ServiceLocation;
+using PicturePark.Common.Serializers.SourceGenerators.Metadata;
 
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Options;

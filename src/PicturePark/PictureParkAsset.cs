@@ -7,6 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
+using PicturePark.Common.Serializers.SourceGenerators.Metadata;
 
 namespace Cymevex.ContentPlatform.Plugins.Optimizely.PicturePark;
 

@@ -5,6 +5,7 @@
  */
 using Cymevex.ContentPlatform.Plugins.Optimizely.Configuration;
 using EPiServer.Core;
+using EPiServer.Core.Internal;
 using PicturePark.Common.Serializers.SourceGenerators.Metadata;
 
 namespace Cymevex.ContentPlatform.Plugins.Optimizely.PicturePark;

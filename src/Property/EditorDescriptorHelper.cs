@@ -12,7 +12,7 @@ using EPiServer.Logging;
 using EPiServer.Shell;
 using EPiServer.Shell.ObjectEditing;
 using Cymevex.ContentPlatform.Plugins.Optimizely.Configuration;
-using VersionResolver = Cymevex.ContentPlatform.Plugins.Optimizely.Services.VersionResolver;
+using VersionResolver = Cymevex.ContentPlatform.Plugins.Optimizely.VersionResolver;
 
 namespace Cymevex.ContentPlatform.Plugins.Optimizely.Property
 {

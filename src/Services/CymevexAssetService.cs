@@ -33,7 +33,7 @@ using Cymevex.ContentPlatform.Plugins.Optimizely.Media;
 using Cymevex.ContentPlatform.Plugins.Optimizely.Models;
 using Cymevex.ContentPlatform.Plugins.Optimizely.Models.Requests;
 using Cymevex.ContentPlatform.Plugins.Optimizely.Models.Responses;
-using Cymevex.ContentPlatform.Plugins.Optimizely.DalleRo;
+using Cymevex.ContentPlatform.Plugins.Optimizely.PicturePark;
 using Cymevex.ContentPlatform.Plugins.Optimizely.TinyMce;
 using Microsoft.Extensions.Logging;
 using UrlSegmentOptions = EPiServer.Web.UrlSegmentOptions;
@@ -185,7 +185,7 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Services
             var updated = false;
             // The previous asset record is read before any changes, so the modification-date check
             // below compares against the state stored before this call.
-            var oldDalleRoAsset = cymevexMedia.ToAsset<DalleRoAsset>();
+            var oldPictureParkAsset = cymevexMedia.ToAsset<PictureParkAsset>();
             var writableClone = ((IContent)cymevexMedia as MediaData)?.CreateWritableClone();
             var mediaData = writableClone as MediaData;
             cymevexMedia = mediaData as ICymevexMedia;
@@ -209,7 +209,7 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Services
                     await SaveMediaAsync(asset, mediaData, mediaBlob);
                     updated = true;
                 }
-                else if (asset.ModifiedDate > oldDalleRoAsset?.Audit.ModificationDate)
+                else if (asset.ModifiedDate > oldPictureParkAsset?.Audit.ModificationDate)
                 {
                     var mediaBlob = _blobFactory.CreateBlob(mediaData.BinaryDataContainer, asset.FileExtension);
                     await SaveMediaAsync(asset, mediaData, mediaBlob); //Forces update of metadata

@@ -56,7 +56,7 @@ public class CymevexPdfTinyMceTemplate : ICymevexTinyMceTemplate
                 {
                     UseCdnUrl = _cymevexOptions.UseImageCdnUrlInTinyMce
                 }
-            }, isPdf: true);
+            }, false);
             return html.ToString();
         }
 

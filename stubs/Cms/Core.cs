@@ -182,17 +182,6 @@ namespace EPiServer.Core
     public interface IContentProviderManager { }
     public interface IContentLanguageAccessor { }
 
-    /// <summary>Makes the blob location for a generated thumbnail next to the media blob.</summary>
-    public static class ThumbnailManager
-    {
-        public static Uri CreateThumbnailUri(Blob blob, string propertyName)
-        {
-            var id = blob.ID.ToString();
-            var extension = Path.GetExtension(blob.ID.AbsolutePath);
-            return new Uri($"{id[..^extension.Length]}_{propertyName}.png");
-        }
-    }
-
     /// <summary>Finds and creates the folder that holds a content item's own assets.</summary>
     public class ContentAssetHelper
     {
@@ -251,4 +240,20 @@ namespace EPiServer.DataAnnotations
 {
     [AttributeUsage(AttributeTargets.Class)]
     public class GroupDefinitionsAttribute : Attribute { }
+}
+
+namespace EPiServer.Core.Internal
+{
+    using EPiServer.Framework.Blobs;
+
+    /// <summary>Makes the blob location for a generated thumbnail next to the media blob.</summary>
+    public static class ThumbnailManager
+    {
+        public static Uri CreateThumbnailUri(Blob blob, string propertyName)
+        {
+            var id = blob.ID.ToString();
+            var extension = Path.GetExtension(blob.ID.AbsolutePath);
+            return new Uri($"{id[..^extension.Length]}_{propertyName}.png");
+        }
+    }
 }

@@ -18,6 +18,7 @@ using Cymevex.ContentPlatform.Plugins.Optimizely.Extensions;
 using Cymevex.ContentPlatform.Plugins.Optimizely.Media;
 using Cymevex.ContentPlatform.Plugins.Optimizely.Metadata;
 using Cymevex.ContentPlatform.Plugins.Optimizely.Models;
+using PicturePark.Common.Serializers.SourceGenerators.Metadata;
 using Cymevex.ContentPlatform.Plugins.Optimizely.PicturePark.Apis.Contents;
 using Microsoft.Extensions.Logging;
 
