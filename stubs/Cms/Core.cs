@@ -7,31 +7,48 @@ namespace EPiServer.Core
 {
     public enum PropertyDataType { Boolean, Number, FloatNumber, String, LongString, Date, Category, PageReference, ContentReference }
 
+    /// <summary>A model property of a content item, read and written through the item's own CLR property.</summary>
     public class PropertyData
     {
-        public string Name { get; set; }
-        public object Value { get; set; }
-        public PropertyDataType Type { get; set; }
-        public bool IsReadOnly { get; set; }
-        public bool IsMetaData { get; set; }
-        public bool IsDynamicProperty { get; set; }
-        public bool IsPropertyData { get; set; } = true;
-        public PropertyData Copy() => (PropertyData)MemberwiseClone();
+        private object _owner;
+        private PropertyInfo _info;
+
+        internal PropertyData(object owner, PropertyInfo info)
+        {
+            _owner = owner;
+            _info = info;
+            Name = info.Name;
+            Type = TypeOf(info.PropertyType);
+            IsReadOnly = !info.CanWrite;
+        }
+
+        public string Name { get; }
+        public object Value { get => _info.GetValue(_owner); set => _info.SetValue(_owner, value); }
+        public PropertyDataType Type { get; }
+        public bool IsReadOnly { get; }
+        public bool IsMetaData => false;
+        public bool IsDynamicProperty => false;
+        public bool IsPropertyData => true;
+
+        internal PropertyData For(object owner) => new(owner, _info);
+
+        private static PropertyDataType TypeOf(Type type) =>
+            type == typeof(bool) ? PropertyDataType.Boolean
+            : type == typeof(int) ? PropertyDataType.Number
+            : type == typeof(double) || type == typeof(float) ? PropertyDataType.FloatNumber
+            : type == typeof(DateTime) ? PropertyDataType.Date
+            : type == typeof(ContentReference) ? PropertyDataType.ContentReference
+            : type == typeof(string[]) ? PropertyDataType.Category
+            : PropertyDataType.LongString;
     }
 
     public class PropertyDataCollection : IEnumerable<PropertyData>
     {
         private readonly Dictionary<string, PropertyData> _items = new(StringComparer.OrdinalIgnoreCase);
         public PropertyData this[string name] => name != null && _items.TryGetValue(name, out var p) ? p : null;
-        public void Add(PropertyData data) => _items[data.Name] = data;
+        internal void Add(PropertyData data) => _items[data.Name] = data;
         public IEnumerator<PropertyData> GetEnumerator() => _items.Values.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
-        public PropertyDataCollection Copy()
-        {
-            var copy = new PropertyDataCollection();
-            foreach (var p in _items.Values) copy.Add(p.Copy());
-            return copy;
-        }
     }
 
     public interface IContentData
@@ -48,7 +65,7 @@ namespace EPiServer.Core
         int ContentTypeID { get; set; }
     }
 
-    /// <summary>Content whose model properties (declared outside this assembly) are kept in <see cref="Property"/>.</summary>
+    /// <summary>Content whose model properties (declared outside this assembly) are listed in <see cref="Property"/>.</summary>
     public abstract class ContentData : IContentData
     {
         protected ContentData()
@@ -57,33 +74,19 @@ namespace EPiServer.Core
             foreach (var info in GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 if (info.DeclaringType.Assembly == typeof(ContentData).Assembly || info.GetIndexParameters().Length > 0) continue;
-                Property.Add(new PropertyData { Name = info.Name, Type = TypeOf(info.PropertyType), IsReadOnly = !info.CanWrite });
+                Property.Add(new PropertyData(this, info));
             }
         }
 
         public PropertyDataCollection Property { get; private set; }
 
-        public object this[string name]
-        {
-            get => Property[name]?.Value;
-            set => Property[name].Value = value;
-        }
-
         public virtual ContentData CreateWritableClone()
         {
             var clone = (ContentData)MemberwiseClone();
-            clone.Property = Property.Copy();
+            clone.Property = new PropertyDataCollection();
+            foreach (var property in Property) clone.Property.Add(property.For(clone));
             return clone;
         }
-
-        private static PropertyDataType TypeOf(Type type) =>
-            type == typeof(bool) ? PropertyDataType.Boolean
-            : type == typeof(int) ? PropertyDataType.Number
-            : type == typeof(double) || type == typeof(float) ? PropertyDataType.FloatNumber
-            : type == typeof(DateTime) ? PropertyDataType.Date
-            : type == typeof(ContentReference) ? PropertyDataType.ContentReference
-            : type == typeof(string[]) ? PropertyDataType.Category
-            : PropertyDataType.LongString;
     }
 
     public abstract class BasicContent : ContentData, IContent

@@ -2,8 +2,9 @@
  * Builds the add-on's asset record from a PicturePark content selection or asset plus an output
  * content pair. The download content supplies the content id, URL, file name, extension, size,
  * dimensions and hash. The preview content is optional, so its URL and extension fall back to
- * empty strings and its dimensions to 0. The source object is serialized into Json with the
- * caller's options, and its audit modification date becomes ModifiedDate.
+ * empty strings and its dimensions to 0. Json holds the source as an asset record, the form that
+ * ToAsset reads back, serialized with the caller's options, and the source's audit modification
+ * date becomes ModifiedDate.
  */
 using System.Text.Json;
 using Cymevex.ContentPlatform.Plugins.Optimizely.Models;
@@ -36,7 +37,7 @@ internal static class PictureParkOutputExtensions
             PreviewHeight = outputContent.PreviewContent?.Detail.Height ?? 0,
             Hash = outputContent.DownloadContent.Detail.Sha1Hash,
             ModifiedDate = pictureParkAsset?.Audit?.ModificationDate,
-            Json = JsonSerializer.Serialize(pictureParkAsset, jsonSerializerOptions)
+            Json = JsonSerializer.Serialize(new PictureParkAsset { Id = pictureParkAsset.Id, Audit = pictureParkAsset.Audit, ContentSelections = new[] { pictureParkAsset } }, jsonSerializerOptions)
         };
         return asset;
     }
