@@ -48,7 +48,7 @@ services.AddSingleton<FileExtensionsResolver>();
 services.AddSingleton(s => s.GetRequiredService<IOptions<ProtectedModuleOptions>>().Value);
 services.AddSingleton(s => s.GetRequiredService<IOptions<TinyMceConfiguration>>().Value);
 services.AddSingleton<ServiceAccessor<TinyMceConfiguration>>(s => s.GetRequiredService<TinyMceConfiguration>);
-services.AddTransient(_ => CymevexEvents.Instance);
+services.AddSingleton(CymevexEvents.Instance);
 services.AddControllersWithViews().AddApplicationPart(typeof(ServiceCollectionExtension).Assembly);
 
 services.AddCymevexContentPlatformPlugin();

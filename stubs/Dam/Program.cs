@@ -8,7 +8,7 @@ using Microsoft.AspNetCore.StaticFiles;
 
 namespace Dam;
 
-public static class DamServer
+public class DamServer
 {
     public static void Main(string[] args)
     {
@@ -23,7 +23,7 @@ public static class DamServer
             }
 
             var content = JsonNode.Parse(File.ReadAllText(Path.Combine(dataPath, "contents.json")))!.AsArray()
-                .FirstOrDefault(c => (string?)c!["id"] == id);
+                .FirstOrDefault(c => (string)c!["id"] == id);
             if (content is null)
             {
                 return Results.NotFound();
