@@ -90,7 +90,10 @@ namespace EPiServer.Framework.Initialization
         public void Uninitialize(InitializationEngine context) { }
     }
 
-    /// <summary>Sets the service locator and runs Initialize on each [InitializableModule] class of the given assemblies.</summary>
+    /// <summary>
+    /// Sets the service locator, registers each [EditorDescriptorRegistration] class of the given
+    /// assemblies, and runs Initialize on each [InitializableModule] class of them.
+    /// </summary>
     public class InitializationEngine
     {
         public InitializationEngine(IServiceProvider services) { Services = services; }
@@ -99,8 +102,14 @@ namespace EPiServer.Framework.Initialization
         public void Initialize(params Assembly[] assemblies)
         {
             ServiceLocator.SetServiceProvider(Services);
-            foreach (var type in assemblies.SelectMany(a => a.GetTypes())
-                .Where(t => typeof(IInitializableModule).IsAssignableFrom(t) && t.GetCustomAttribute<InitializableModuleAttribute>() != null))
+            var types = assemblies.SelectMany(a => a.GetTypes()).ToList();
+            var registry = Services.GetService(typeof(MetadataHandlerRegistry)) as MetadataHandlerRegistry;
+            foreach (var type in types)
+                foreach (var registration in type.GetCustomAttributes<EditorDescriptorRegistrationAttribute>())
+                    registry?.RegisterMetadataHandler(registration.TargetType,
+                        (EditorDescriptor)Microsoft.Extensions.DependencyInjection.ActivatorUtilities.CreateInstance(Services, type),
+                        registration.UIHint, registration.EditorDescriptorBehavior);
+            foreach (var type in types.Where(t => typeof(IInitializableModule).IsAssignableFrom(t) && t.GetCustomAttribute<InitializableModuleAttribute>() != null))
                 ((IInitializableModule)Activator.CreateInstance(type)).Initialize(this);
         }
     }
