@@ -162,4 +162,22 @@ public class ApiTests
         response.EnsureSuccessStatusCode();
         Assert.Contains("id=\"cymevex-plugin\"", await response.Content.ReadAsStringAsync());
     }
+
+    [Fact]
+    public async Task MetadataSync_FollowsIndexesAndCollectedArrays_AndSkipsMappingsThatFail()
+    {
+        const string Mappings = "MediaTypes:0:MetadataPropertyMappings:";
+        using (var hosts = new Hosts((Mappings + "Description", "metadata.people[1].name"), (Mappings + "CymevexAltText", "metadata.people.name[0]")))
+        {
+            var media = hosts.Content<ImageFile>(await hosts.ImportId("harbour"));
+            Assert.Equal("Bo", media.Description);
+            Assert.Equal("Ann", media.CymevexAltText);
+        }
+
+        using var failing = new Hosts((Mappings + "Description", "metadata.keywords"), (Mappings + "CymevexAltText", "metadata.keywords[2]"), (Mappings + "Nope", "metadata.keywords[1]"));
+        var synchronized = failing.Content<ImageFile>(await failing.ImportId("harbour"));
+        Assert.Null(synchronized.Description);
+        Assert.Null(synchronized.CymevexAltText);
+        Assert.Equal(new[] { "boats", "dawn" }, ((System.Text.Json.JsonElement)synchronized.ToAsset<PictureParkAsset>().ContentSelections.Single().Metadata!).GetProperty("keywords").EnumerateArray().Select(k => k.GetString()));
+    }
 }
