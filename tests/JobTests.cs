@@ -1,6 +1,7 @@
 using System.Net;
 using System.Text.Json.Nodes;
 using Cymevex.ContentPlatform.Plugins.Optimizely.Extensions;
+using Cymevex.ContentPlatform.Plugins.Optimizely.Jobs;
 using Cymevex.ContentPlatform.Plugins.Optimizely.PicturePark;
 using EPiServer;
 using EPiServer.Core;
@@ -106,5 +107,17 @@ public class JobTests
 
         Assert.Contains($"{copyId} is a duplicate of {id}", result);
         Assert.Contains("updated 2, 0 failed assets.", result);
+    }
+
+    [Fact]
+    public async Task Job_StoppedBeforeAnItem_EndsWithoutUpdating()
+    {
+        using var hosts = new Hosts();
+        await hosts.ImportId("harbour");
+        var job = new CymevexUpdateScheduledJobForce();
+
+        job.Stop();
+
+        Assert.Equal("Stop of job was called", job.Execute());
     }
 }
