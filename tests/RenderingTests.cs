@@ -2,12 +2,17 @@ using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using Cymevex.ContentPlatform.Plugins.Optimizely;
 using Cymevex.ContentPlatform.Plugins.Optimizely.Interfaces;
+using Cymevex.ContentPlatform.Plugins.Optimizely.Media;
 using Cymevex.ContentPlatform.Plugins.Optimizely.Property;
 using EPiServer;
+using EPiServer.Cms.Shell.UI.Rest.Capabilities;
+using EPiServer.Cms.Shell.UI.Rest.Models;
+using EPiServer.Cms.Shell.UI.Rest.Models.Transforms.Internal;
 using EPiServer.Cms.TinyMce.Core;
 using EPiServer.Core;
 using EPiServer.Shell.Modules;
 using EPiServer.Shell.ObjectEditing;
+using EPiServer.Web.Routing;
 using Example;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.Extensions.DependencyInjection;
@@ -165,6 +170,24 @@ public class RenderingTests
         Assert.Equal(hosts.Get<ContentAssetHelper>().GetAssetFolder(pageLink).ContentLink, onPage.ParentLink);
         Assert.Equal(onPage.ParentLink, inFolder.ParentLink);
         Assert.Equal(3, atRoot.ParentLink.ID);
+    }
+
+    [Fact]
+    public async Task EditTree_GivesOtherMediaAThumbnailUrl_AndThumbnailGenerationIsOfferedBut_ForSvg()
+    {
+        using var hosts = new Hosts();
+        var video = hosts.Content<VideoFile>(await hosts.ImportId("clip"));
+        var image = hosts.Content<ImageFile>(await hosts.ImportId("harbour"));
+
+        var model = new StructureStoreContentDataModel();
+        new ThumbnailStructureStoreModelTransform(null, null, null, null, Array.Empty<IHasChildrenEvaluator>(), null, hosts.Get<IUrlResolver>(), null)
+            .TransformInstance(video, model, null);
+        Assert.Equal($"/content/{video.ContentLink.ID}/preview/clip.mp4/Thumbnail", model.ThumbnailUrl);
+
+        var capability = hosts.Get<IEnumerable<IContentCapability>>().OfType<GenerateThumbnailCapability>().Single();
+        Assert.True(capability.IsCapable(video));
+        Assert.True(capability.IsCapable(image));
+        Assert.False(capability.IsCapable(new ImageFile { Name = "logo.SVG", BinaryData = image.BinaryData }));
     }
 
     private static async Task<(int Id, string Html)> TinyMceImport(Hosts hosts, string id, object frontEndProperties)
