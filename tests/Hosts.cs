@@ -43,6 +43,15 @@ public sealed class Hosts : IDisposable
 
     public T Content<T>(int id) where T : IContentData => Get<IContentLoader>().Get<T>(new ContentReference(id));
 
+    /// <summary>Saves a new article page under the start page, as an editor creates one.</summary>
+    public ContentReference SavePage()
+    {
+        var repository = Get<IContentRepository>();
+        var page = repository.GetDefault<ArticlePage>(ContentReference.RootPage);
+        page.Name = "Article";
+        return repository.Save(page);
+    }
+
     /// <summary>The DAM's content as the DAM API gives it.</summary>
     public static async Task<JsonObject> DamContent(string id)
     {

@@ -84,10 +84,7 @@ public class JobTests
     public async Task Job_FindsMediaInAPagesAssetFolder()
     {
         using var hosts = new Hosts();
-        var repository = hosts.Get<IContentRepository>();
-        var page = repository.GetDefault<PageData>(ContentReference.RootPage);
-        page.Name = "Start";
-        var assets = hosts.Get<ContentAssetHelper>().GetOrCreateAssetFolder(repository.Save(page));
+        var assets = hosts.Get<ContentAssetHelper>().GetOrCreateAssetFolder(hosts.SavePage());
         await hosts.ImportId("brochure", new { contentReferenceId = assets.ContentLink.ID.ToString() });
 
         Assert.StartsWith("Job Complete. Found a total of 1 assets from Cymevex, updated 0, 0 failed assets.", await hosts.RunJob(Synchronize));

@@ -19,7 +19,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Tests;
 
-/// <summary>A page type of a site, with a rich-text property that sets the add-on's options.</summary>
+/// <summary>A page type of a site, whose properties set the add-on's options for TinyMCE.</summary>
 public class ArticlePage : PageData
 {
     [CymevexConfiguration(ImageWidth = 500)]
@@ -90,10 +90,7 @@ public class RenderingTests
             Assert.EndsWith("harbour.png?width=1000\" />", (await TinyMceImport(hosts, "harbour", new { isTinyMce = true })).Html);
             Assert.EndsWith("harbour.png?width=300\" />", (await TinyMceImport(hosts, "harbour", new { isTinyMce = true, imageWidth = 300 })).Html);
 
-            var repository = hosts.Get<IContentRepository>();
-            var page = repository.GetDefault<ArticlePage>(ContentReference.RootPage);
-            page.Name = "Article";
-            var pageId = repository.Save(page).ID.ToString();
+            var pageId = hosts.SavePage().ID.ToString();
             Assert.EndsWith("harbour.png?width=500\" />", (await TinyMceImport(hosts, "harbour", new { isTinyMce = true, imageWidth = 300, propertyName = "MainBody", contentReferenceId = pageId })).Html);
             Assert.EndsWith("harbour.png?width=300&amp;format=webp\" />", (await TinyMceImport(hosts, "harbour", new { isTinyMce = true, imageWidth = 300, propertyName = "Teaser", contentReferenceId = pageId })).Html);
         }
@@ -158,10 +155,7 @@ public class RenderingTests
     public async Task ForThisPageFolderResolver_PutsMediaInThePagesAssetFolder_OrTheChosenFolder_OrTheRoot()
     {
         using var hosts = new Hosts(s => s.AddScoped<IFolderResolver, ForThisPageFolderResolver>());
-        var repository = hosts.Get<IContentRepository>();
-        var page = repository.GetDefault<ArticlePage>(ContentReference.RootPage);
-        page.Name = "Article";
-        var pageLink = repository.Save(page);
+        var pageLink = hosts.SavePage();
 
         var onPage = hosts.Content<ImageFile>(await hosts.ImportId("harbour", new { contentReferenceId = pageLink.ID.ToString() }));
         var inFolder = hosts.Content<VideoFile>(await hosts.ImportId("clip", new { contentReferenceId = onPage.ParentLink.ID.ToString() }));
