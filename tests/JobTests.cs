@@ -41,6 +41,16 @@ public class JobTests
     }
 
     [Fact]
+    public async Task Synchronize_WithASiteEntryForTheCurrentSite_KeepsTheGlobalApiSettings()
+    {
+        using var hosts = new Hosts(("Sites:0:SiteId", Guid.Empty.ToString()), ("Sites:0:RootFolderId", "3"),
+            ("Sites:0:MediaTypes:0:Name", "Image"), ("Sites:0:MediaTypes:0:FileExtensions", ".png"));
+        await ImportStale(hosts);
+
+        Assert.StartsWith("Job Complete. Found a total of 1 assets from Cymevex, updated 1, 0 failed assets.", await hosts.RunJob(Synchronize));
+    }
+
+    [Fact]
     public async Task ForceSynchronize_RewritesEveryMedia_AndLeavesItSynchronizable()
     {
         using var hosts = new Hosts();

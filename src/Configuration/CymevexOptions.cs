@@ -93,6 +93,8 @@ public record CymevexOptions : CymevexOptionsBase
         DisableDefaultMediaSelector = this.DisableDefaultMediaSelector,
         DefaultTinyMceImageWidth = this.DefaultTinyMceImageWidth,
         UseImageCdnUrlInTinyMce = this.UseImageCdnUrlInTinyMce,
+        EnableMetadataSynchronization = this.EnableMetadataSynchronization,
+        Api = this.Api,
         MediaTypes = cymevexSiteOptions.MediaTypes
     };
 }
