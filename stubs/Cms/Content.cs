@@ -174,7 +174,6 @@ namespace EPiServer.DataAbstraction
 
     public class MappedIdentity
     {
-        public Uri ExternalIdentifier { get; init; }
         public ContentReference ContentLink { get; init; }
 
         public static Uri ConstructExternalIdentifier(string providerName, string externalId) =>
@@ -190,7 +189,7 @@ namespace EPiServer.DataAbstraction
             _mappings.TryGetValue(externalIdentifier, out var mapped) ? mapped : null;
 
         public virtual MappedIdentity MapContent(Uri externalIdentifier, IContent content) =>
-            _mappings[externalIdentifier] = new MappedIdentity { ExternalIdentifier = externalIdentifier, ContentLink = content.ContentLink };
+            _mappings[externalIdentifier] = new MappedIdentity { ContentLink = content.ContentLink };
     }
 
     public interface ILanguageBranchRepository { }

@@ -5,7 +5,7 @@ using EPiServer.Web;
 
 namespace EPiServer.Core
 {
-    public enum PropertyDataType { Boolean, Number, FloatNumber, String, LongString, Date, Category, PageReference, ContentReference }
+    public enum PropertyDataType { LongString, Category }
 
     /// <summary>A model property of a content item, read and written through the item's own CLR property.</summary>
     public class PropertyData
@@ -18,7 +18,7 @@ namespace EPiServer.Core
             _owner = owner;
             _info = info;
             Name = info.Name;
-            Type = TypeOf(info.PropertyType);
+            Type = info.PropertyType == typeof(string[]) ? PropertyDataType.Category : PropertyDataType.LongString;
             IsReadOnly = !info.CanWrite;
         }
 
@@ -31,15 +31,6 @@ namespace EPiServer.Core
         public bool IsPropertyData => true;
 
         internal PropertyData For(object owner) => new(owner, _info);
-
-        private static PropertyDataType TypeOf(Type type) =>
-            type == typeof(bool) ? PropertyDataType.Boolean
-            : type == typeof(int) ? PropertyDataType.Number
-            : type == typeof(double) || type == typeof(float) ? PropertyDataType.FloatNumber
-            : type == typeof(DateTime) ? PropertyDataType.Date
-            : type == typeof(ContentReference) ? PropertyDataType.ContentReference
-            : type == typeof(string[]) ? PropertyDataType.Category
-            : PropertyDataType.LongString;
     }
 
     public class PropertyDataCollection : IEnumerable<PropertyData>

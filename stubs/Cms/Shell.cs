@@ -223,27 +223,15 @@ namespace EPiServer.Shell.ObjectEditing.EditorDescriptors
 
 namespace EPiServer.Cms.Shell.UI.ObjectEditing.Internal
 {
-    /// <summary>The extensions that the media types of a base type store, as the pickers filter by them.</summary>
-    public class FileExtensionsResolver
-    {
-        public virtual IEnumerable<string> GetAllowedExtensions(Type mediaType) =>
-            AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()).Where(t => mediaType.IsAssignableFrom(t))
-                .SelectMany(t => t.GetCustomAttribute<EPiServer.Framework.DataAnnotations.MediaDescriptorAttribute>()?.Extensions ?? Array.Empty<string>())
-                .Distinct().ToList();
-    }
+    /// <summary>The CMS's resolver of the file extensions that the pickers take; the add-on hands it to the image descriptors.</summary>
+    public class FileExtensionsResolver { }
 }
 
 namespace EPiServer.Cms.Shell.UI.ObjectEditing.EditorDescriptors
 {
     public class ImageReferenceEditorDescriptor : EditorDescriptor
     {
-        private readonly FileExtensionsResolver _resolver;
-        public ImageReferenceEditorDescriptor(FileExtensionsResolver resolver) { _resolver = resolver; }
-        public override void ModifyMetadata(ExtendedMetadata metadata, IEnumerable<Attribute> attributes)
-        {
-            base.ModifyMetadata(metadata, attributes);
-            metadata.EditorConfiguration["allowedExtensions"] = _resolver.GetAllowedExtensions(typeof(ImageData)).ToArray();
-        }
+        public ImageReferenceEditorDescriptor(FileExtensionsResolver resolver) { }
     }
 
     public class ImageUrlEditorDescriptor : ImageReferenceEditorDescriptor

@@ -14,8 +14,6 @@ namespace EPiServer.Web
     {
         public static SiteDefinition Current { get; set; } = new SiteDefinition();
         public Guid Id { get; set; } = Guid.Empty;
-        public string Name { get; set; } = "Example";
-        public ContentReference RootPage { get; set; } = ContentReference.RootPage;
         public ContentReference GlobalAssetsRoot { get; set; } = new ContentReference(3);
         public ContentReference SiteAssetsRoot { get; set; } = new ContentReference(3);
         public ContentReference ContentAssetsRoot { get; set; } = new ContentReference(4);
@@ -169,13 +167,7 @@ namespace EPiServer.Framework.Blobs
 
         public Blob GetBlob(Uri id) => new MemoryBlob(id, _data);
 
-        public void Delete(Uri id)
-        {
-            foreach (var key in _data.Keys.Where(k => k == id || k.ToString().StartsWith(id.ToString().TrimEnd('/') + "/")))
-                _data.TryRemove(key, out _);
-        }
-
-        public bool Exists(Uri id) => _data.ContainsKey(id);
+        public void Delete(Uri id) => _data.TryRemove(id, out _);
 
         private class MemoryBlob : Blob
         {
