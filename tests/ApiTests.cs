@@ -140,18 +140,24 @@ public class ApiTests
     }
 
     [Fact]
-    public async Task Webhook_RewritesMappedMedia_AndAnswers404ForUnknownContent()
+    public async Task Webhook_RewritesMappedMedia_Answers404ForUnknownContent_And500WhenTheDamLostTheAsset()
     {
         using var hosts = new Hosts();
         var id = await hosts.ImportId("harbour");
         var blob = hosts.Content<ImageFile>(id).BinaryData.ID;
+        var clip = (VideoFile)hosts.Content<VideoFile>(await hosts.ImportId("clip")).CreateWritableClone();
+        clip.CymevexJson = clip.CymevexJson.Replace("/files/clip.mp4", "/files/gone.mp4");
+        hosts.Get<IContentRepository>().Save(clip);
 
         var mapped = await hosts.Client.PostAsync("/api/cymevex-alto/webhooks?contentid=harbour", null);
         var unmapped = await hosts.Client.PostAsync("/api/cymevex-alto/webhooks?contentid=brochure", null);
+        var lost = await hosts.Client.PostAsync("/api/cymevex-alto/webhooks?contentid=clip", null);
 
         Assert.Equal("Updated 1 assets", await mapped.Content.ReadAsStringAsync());
         Assert.NotEqual(blob, hosts.Content<ImageFile>(id).BinaryData.ID);
         Assert.Equal(HttpStatusCode.NotFound, unmapped.StatusCode);
+        Assert.Equal(HttpStatusCode.InternalServerError, lost.StatusCode);
+        Assert.Equal("Webhook processing failed", await lost.Content.ReadAsStringAsync());
     }
 
     [Fact]

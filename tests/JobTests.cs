@@ -120,11 +120,13 @@ public class JobTests
     public async Task Job_StoppedBeforeAnItem_EndsWithoutUpdating()
     {
         using var hosts = new Hosts();
-        await hosts.ImportId("harbour");
+        var id = await hosts.ImportId("harbour");
+        var blob = hosts.Content<ImageFile>(id).BinaryData.ID;
         var job = new CymevexUpdateScheduledJobForce();
 
         job.Stop();
 
         Assert.Equal("Stop of job was called", job.Execute());
+        Assert.Equal(blob, hosts.Content<ImageFile>(id).BinaryData.ID);
     }
 }

@@ -135,9 +135,14 @@ public class RenderingTests
             registry.GetMetadataHandlers(typeof(ContentReference), "image").Single().ModifyMetadata(metadata, Array.Empty<Attribute>());
             Assert.Equal("cymevexintegration/editors/CymevexThumbnailSelector", metadata.ClientEditingClass);
             Assert.Equal("http://localhost:5080", metadata.EditorConfiguration["BaseCdnUrl"]);
+
+            var richText = new ExtendedMetadata();
+            Assert.Single(registry.GetMetadataHandlers(typeof(XhtmlString), null)).ModifyMetadata(richText, new Attribute[] { new CymevexConfigurationAttribute { ImageWidth = 500 } });
+            var settings = (Dictionary<string, object>)richText.EditorConfiguration["settings"];
+            Assert.Equal(("http://localhost:5080", "500"), (settings["BaseCdnUrl"], settings["imageWidth"]));
         }
 
-        using var off = new Hosts(("EnableOnAllMedia", "false"));
+        using var off = new Hosts(("EnableOnAllMedia", "false"), ("DefaultTinyMceImageWidth", "640"));
         var offRegistry = off.Get<MetadataHandlerRegistry>();
         Assert.Empty(offRegistry.GetMetadataHandlers(typeof(ContentReference), "image"));
         var descriptor = Assert.Single(offRegistry.GetMetadataHandlers(typeof(ContentReference), ContentPlatformUiHint.Image));
@@ -149,6 +154,10 @@ public class RenderingTests
         descriptor.ModifyMetadata(configured, new Attribute[] { new CymevexConfigurationAttribute { ImageWidth = 500 } });
         Assert.Equal("cymevexintegration/editors/CymevexThumbnailSelector", configured.ClientEditingClass);
         Assert.Equal("500", configured.EditorConfiguration["imageWidth"]);
+
+        var unconfigured = new ExtendedMetadata();
+        offRegistry.GetMetadataHandlers(typeof(XhtmlString), null).Single().ModifyMetadata(unconfigured, Array.Empty<Attribute>());
+        Assert.Equal("640", ((Dictionary<string, object>)unconfigured.EditorConfiguration["settings"])["imageWidth"]);
     }
 
     [Fact]
