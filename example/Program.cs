@@ -46,6 +46,7 @@ services.AddSingleton<UIOptions>();
 services.AddSingleton<MetadataHandlerRegistry>();
 services.AddSingleton<FileExtensionsResolver>();
 services.AddSingleton(s => s.GetRequiredService<IOptions<ProtectedModuleOptions>>().Value);
+services.AddSingleton<ModuleTable>();
 services.AddSingleton(s => s.GetRequiredService<IOptions<TinyMceConfiguration>>().Value);
 services.AddSingleton<ServiceAccessor<TinyMceConfiguration>>(s => s.GetRequiredService<TinyMceConfiguration>);
 services.AddSingleton(CymevexEvents.Instance);
@@ -66,6 +67,9 @@ app.Use((context, next) =>
 app.UseAuthorization();
 
 app.MapControllerRoute("default", "{controller}/{action}");
+// The view model the editor UI asks of a shell module, such as the add-on's asset pane.
+app.MapGet("/EPiServer/Shell/modules/{name}", (string name, ModuleTable modules) =>
+    modules.TryGetModule(name, out var module) ? Results.Json((object)module.CreateViewModel(modules, null)) : Results.NotFound());
 app.MapPost("/jobs/synchronize", () => new CymevexUpdateScheduledJob().Execute());
 app.MapPost("/jobs/synchronize-force", () => new CymevexUpdateScheduledJobForce().Execute());
 // The file of a media item, at the address the URL resolver gives it.

@@ -161,6 +161,17 @@ public class RenderingTests
     }
 
     [Fact]
+    public async Task AssetPane_GetsItsViewModelFromTheModuleConfigsShellModule()
+    {
+        using var hosts = new Hosts(("DisableAssetPane", "true"));
+        var model = await hosts.Client.GetFromJsonAsync<JsonObject>("/EPiServer/Shell/modules/Cymevex.ContentPlatform.Plugins.Optimizely");
+
+        Assert.Equal("http://localhost:5080", (string)model!["baseCdnUrl"]);
+        Assert.True(model["plugindisableassetpane"]!.GetValue<bool>());
+        Assert.Equal($"/EPiServer/Cymevex.ContentPlatform.Plugins.Optimizely/{typeof(AssetPaneShellModule).Assembly.GetName().Version!.ToString(4)}/", (string)model["pluginmodulepath"]);
+    }
+
+    [Fact]
     public async Task ForThisPageFolderResolver_PutsMediaInThePagesAssetFolder_OrTheChosenFolder_OrTheRoot()
     {
         using var hosts = new Hosts(s => s.AddScoped<IFolderResolver, ForThisPageFolderResolver>());

@@ -147,7 +147,30 @@ namespace EPiServer.Shell.Modules
         public List<ModuleDetails> Items { get; } = new();
     }
 
-    public class ModuleTable { }
+    /// <summary>
+    /// The shell's modules: for each protected module, the module.config in
+    /// modules/_protected/{name}/ under the application's folder names the ShellModule type to
+    /// create, a plain ShellModule when it names none.
+    /// </summary>
+    public class ModuleTable
+    {
+        private readonly Dictionary<string, ShellModule> _modules = new(StringComparer.OrdinalIgnoreCase);
+
+        public ModuleTable(ProtectedModuleOptions options)
+        {
+            var root = options.RootPath.Replace("~/", "/");
+            foreach (var item in options.Items)
+            {
+                var config = Path.Combine(AppContext.BaseDirectory, "modules", "_protected", item.Name, "module.config");
+                var typeName = File.Exists(config) ? System.Xml.Linq.XDocument.Load(config).Root?.Attribute("type")?.Value : null;
+                var type = string.IsNullOrEmpty(typeName) ? typeof(ShellModule) : Type.GetType(typeName, throwOnError: true);
+                var resourcePath = item.ResourcePath?.Replace("{rootpath}", root).Replace("{modulename}", item.Name);
+                _modules[item.Name] = (ShellModule)Activator.CreateInstance(type, item.Name, root + item.Name + "/", resourcePath);
+            }
+        }
+
+        public bool TryGetModule(string name, out ShellModule module) => _modules.TryGetValue(name, out module);
+    }
 
     public class ShellModule
     {
