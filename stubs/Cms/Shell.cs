@@ -70,8 +70,7 @@ namespace EPiServer.Framework
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class ModuleDependencyAttribute : Attribute
     {
-        public ModuleDependencyAttribute(params Type[] dependencies) { Dependencies = dependencies; }
-        public Type[] Dependencies { get; }
+        public ModuleDependencyAttribute(params Type[] dependencies) { }
     }
 
     public interface IInitializableModule
