@@ -158,6 +158,7 @@ public class ApiTests
         Assert.Equal(HttpStatusCode.NotFound, unmapped.StatusCode);
         Assert.Equal(HttpStatusCode.InternalServerError, lost.StatusCode);
         Assert.Equal("Webhook processing failed", await lost.Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.OK, (await hosts.Client.GetAsync($"/content/{clip.ContentLink.ID}/clip.mp4")).StatusCode);
     }
 
     [Fact]

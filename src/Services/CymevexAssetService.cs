@@ -199,14 +199,16 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Services
                     || string.IsNullOrEmpty(cymevexMedia.CymevexContentHash)
                     || !string.Equals(asset.Hash, cymevexMedia.CymevexContentHash)) || forceOverride)
                 {
-                    // Rebuild blob with new hash value
-                    RemoveBlobs(mediaData);
+                    // Rebuild blob with new hash value; the old blobs are removed only once the
+                    // new ones are saved
+                    var previousMediaData = (MediaData)mediaData.CreateWritableClone();
 
                     var mediaBlob = _blobFactory.CreateBlob(mediaData.BinaryDataContainer, asset.FileExtension);
                     // Asset data is copied onto the media before saving, so the new hash is stored
                     // and the next call with the same hash skips this branch.
                     cymevexMedia.AssignDataFromAsset(asset);
                     await SaveMediaAsync(asset, mediaData, mediaBlob);
+                    RemoveBlobs(previousMediaData);
                     updated = true;
                 }
                 else if (asset.ModifiedDate > oldPictureParkAsset?.Audit.ModificationDate)
