@@ -49,7 +49,7 @@ services.AddSingleton(s => s.GetRequiredService<IOptions<ProtectedModuleOptions>
 services.AddSingleton<ModuleTable>();
 services.AddSingleton(s => s.GetRequiredService<IOptions<TinyMceConfiguration>>().Value);
 services.AddSingleton<ServiceAccessor<TinyMceConfiguration>>(s => s.GetRequiredService<TinyMceConfiguration>);
-services.AddSingleton(CymevexEvents.Instance);
+services.AddServiceConfigurations(typeof(CymevexEvents).Assembly);
 services.AddControllersWithViews().AddApplicationPart(typeof(ServiceCollectionExtension).Assembly);
 
 services.AddCymevexContentPlatformPlugin();

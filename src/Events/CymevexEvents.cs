@@ -20,7 +20,7 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Events;
 /// <summary>
 /// Cymevex content events
 /// </summary>
-[ServiceConfiguration(typeof(CymevexEvents), FactoryMember = "Instance", Lifecycle = ServiceInstanceScope.Transient)]
+[ServiceConfiguration(typeof(CymevexEvents), FactoryMember = "Instance", Lifecycle = ServiceInstanceScope.Singleton)]
 public class CymevexEvents : IDisposable
 {
     private readonly ILogger _logger = LogManager.GetLogger(typeof(CymevexEvents));

@@ -40,5 +40,26 @@ namespace EPiServer.ServiceLocation
     public static class ServiceProviderExtensions
     {
         public static T GetInstance<T>(this IServiceProvider provider) => provider.GetRequiredService<T>();
+
+        /// <summary>
+        /// Registers each class of the assembly marked [ServiceConfiguration] as the CMS does: built by
+        /// its static factory member, for the lifecycle the attribute names.
+        /// </summary>
+        public static IServiceCollection AddServiceConfigurations(this IServiceCollection services, System.Reflection.Assembly assembly)
+        {
+            foreach (var type in assembly.GetTypes())
+            foreach (var configuration in type.GetCustomAttributes(typeof(ServiceConfigurationAttribute), false).Cast<ServiceConfigurationAttribute>())
+            {
+                var lifetime = configuration.Lifecycle switch
+                {
+                    ServiceInstanceScope.Singleton => ServiceLifetime.Singleton,
+                    ServiceInstanceScope.Scoped => ServiceLifetime.Scoped,
+                    _ => ServiceLifetime.Transient
+                };
+                var factory = type.GetProperty(configuration.FactoryMember);
+                services.Add(new ServiceDescriptor(configuration.ServiceType, _ => factory.GetValue(null), lifetime));
+            }
+            return services;
+        }
     }
 }
