@@ -6,6 +6,7 @@ using Cymevex.ContentPlatform.Plugins.Optimizely.Extensions;
 using Cymevex.ContentPlatform.Plugins.Optimizely.PicturePark;
 using EPiServer;
 using EPiServer.Core;
+using EPiServer.DataAbstraction;
 using Example;
 
 namespace Tests;
@@ -42,16 +43,20 @@ public class ApiTests
     }
 
     [Fact]
-    public async Task Import_OfAnUnchangedAsset_LeavesTheMediaAsItIs()
+    public async Task Import_OfAnUnchangedAsset_LeavesTheMediaAsItIs_AndOfAMappedMediaThatIsGoneAnswersUnchanged()
     {
         using var hosts = new Hosts();
         var id = await hosts.ImportId("harbour");
         var blob = hosts.Content<ImageFile>(id).BinaryData.ID;
+        hosts.Get<IdentityMappingService>().MapContent(MappedIdentity.ConstructExternalIdentifier("Cymevex.ContentPlatform", "brochure"), new DocumentFile { ContentLink = new ContentReference(999) });
 
         var again = await (await hosts.Import("harbour")).Content.ReadFromJsonAsync<JsonObject>();
+        var gone = await hosts.Import("brochure", new { isTinyMce = true });
 
         Assert.False(again!["updated"]!.GetValue<bool>());
         Assert.Equal(blob, hosts.Content<ImageFile>(id).BinaryData.ID);
+        Assert.Equal(HttpStatusCode.OK, gone.StatusCode);
+        Assert.Equal(999, (await gone.Content.ReadFromJsonAsync<JsonObject>())!["contentId"]!.GetValue<int>());
     }
 
     [Fact]

@@ -155,7 +155,8 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Services
         {
             var updated = false;
             // Content is updated only when the mapped item can be loaded as MediaData and its
-            // writable clone implements ICymevexMedia; otherwise Updated stays false.
+            // writable clone implements ICymevexMedia; otherwise Updated stays false, and with no
+            // loaded item Url and Html stay null.
             if (_contentLoader.TryGet(mappedIdentity.ContentLink, out MediaData loadedMediaData))
             {
                 if (loadedMediaData.CreateWritableClone() is ICymevexMedia cymevexMedia)
@@ -169,9 +170,9 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Services
             return new CymevexAssetResponse
             {
                 ContentId = mappedIdentity.ContentLink.ID,
-                Url = GetContentPreviewUrl(loadedMediaData),
+                Url = loadedMediaData != null ? GetContentPreviewUrl(loadedMediaData) : null,
                 Updated = updated,
-                Html = frontEndProperties?.IsTinyMce == true && cymevexTinyMceTemplate != null ? cymevexTinyMceTemplate.GetHtml(loadedMediaData.ContentLink, frontEndProperties) : null
+                Html = frontEndProperties?.IsTinyMce == true && cymevexTinyMceTemplate != null && loadedMediaData != null ? cymevexTinyMceTemplate.GetHtml(loadedMediaData.ContentLink, frontEndProperties) : null
             };
         }
 
