@@ -3,6 +3,8 @@ using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using Cymevex.ContentPlatform.Plugins.Optimizely.Events;
 using Cymevex.ContentPlatform.Plugins.Optimizely.Extensions;
+using Cymevex.ContentPlatform.Plugins.Optimizely.Metadata;
+using Cymevex.ContentPlatform.Plugins.Optimizely.Models;
 using Cymevex.ContentPlatform.Plugins.Optimizely.PicturePark;
 using EPiServer;
 using EPiServer.Core;
@@ -191,5 +193,17 @@ public class ApiTests
         Assert.Null(synchronized.Description);
         Assert.Null(synchronized.CymevexAltText);
         Assert.Equal(new[] { "boats", "dawn" }, ((System.Text.Json.JsonElement)synchronized.ToAsset<PictureParkAsset>().ContentSelections.Single().Metadata!).GetProperty("keywords").EnumerateArray().Select(k => k.GetString()));
+
+        var measured = new MeasuredImage();
+        await failing.Get<IMetadataSynchronizer>().SyncMetadataAsync(measured, new CymevexAsset { ContentId = "harbour" }, new() { ["Depths"] = "metadata.depths", ["Heights"] = "metadata.people.height" });
+        Assert.Equal(new[] { 2, 3.5 }, measured.Depths);
+        Assert.Equal(new[] { 1.7, 2 }, measured.Heights);
+    }
+
+    /// <summary>A site's image type with number-list properties that metadata can fill.</summary>
+    public class MeasuredImage : ImageData
+    {
+        public double[] Depths { get; set; }
+        public double[] Heights { get; set; }
     }
 }

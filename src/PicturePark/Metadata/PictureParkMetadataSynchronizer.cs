@@ -332,9 +332,10 @@ public class PictureParkMetadataSynchronizer : IMetadataSynchronizer
         }
 
         // A collected list is converted item by item and then typed by its first item: [1, 2]
-        // becomes int[] and ["a","b"] becomes string[]. A first item of another kind, such as
-        // DateTime or bool, gives object[]. A later item whose kind differs from the first, as in
-        // [1, 2.5], makes Cast throw InvalidCastException.
+        // becomes int[] and ["a","b"] becomes string[]. Numbers that mix int and double, as in
+        // [1, 2.5], become double[], and numbers mixed with other kinds give object[]. A first
+        // item of another kind, such as DateTime or bool, gives object[]. A first string followed
+        // by another kind, as in ["a", 1], makes Cast throw InvalidCastException.
         if (obj is IList<object> list)
         {
             var newList = new List<object>();
@@ -346,8 +347,8 @@ public class PictureParkMetadataSynchronizer : IMetadataSynchronizer
             {
                 return newList[0] switch
                 {
-                    int => newList.Cast<int>().ToArray(),
-                    double => newList.Cast<double>().ToArray(),
+                    int when newList.All(item => item is int) => newList.Cast<int>().ToArray(),
+                    int or double when newList.All(item => item is int or double) => newList.Select(item => Convert.ToDouble(item)).ToArray(),
                     string => newList.Cast<string>().ToArray(),
                     _ => newList.ToArray()
                 };
@@ -389,8 +390,8 @@ public class PictureParkMetadataSynchronizer : IMetadataSynchronizer
         {
             return list[0] switch
             {
-                int => list.ToArray().Cast<int>().ToArray(),
-                double => list.ToArray().Cast<double>().ToArray(),
+                int when list.All(item => item is int) => list.ToArray().Cast<int>().ToArray(),
+                int or double when list.All(item => item is int or double) => list.Select(item => Convert.ToDouble(item)).ToArray(),
                 string => list.ToArray().Cast<string>().ToArray(),
                 _ => list.ToArray()
             };
