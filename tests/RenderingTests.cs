@@ -145,6 +145,8 @@ public class RenderingTests
         using var off = new Hosts(("EnableOnAllMedia", "false"), ("DefaultTinyMceImageWidth", "640"));
         var offRegistry = off.Get<MetadataHandlerRegistry>();
         Assert.Empty(offRegistry.GetMetadataHandlers(typeof(ContentReference), "image"));
+        Assert.IsType<CymevexImageUrlEditorDescriptor>(Assert.Single(offRegistry.GetMetadataHandlers(typeof(Url), ContentPlatformUiHint.ImageUrl)));
+        Assert.Empty(offRegistry.GetMetadataHandlers(typeof(Url), ContentPlatformUiHint.Video));
         var descriptor = Assert.Single(offRegistry.GetMetadataHandlers(typeof(ContentReference), ContentPlatformUiHint.Image));
 
         var plain = new ExtendedMetadata();

@@ -1,5 +1,5 @@
 /*
- * Chooses the edit-mode widget for Url properties with the UI hint ContentPlatformVideo. The
+ * Chooses the edit-mode widget for Url properties with the UI hint ContentPlatformImageUrl. The
  * options snapshot from the constructor and the property's attributes go to
  * EditorDescriptorHelper.ModifyMetadata. A true result selects the Cymevex URL thumbnail selector
  * and false keeps the standard URL thumbnail selector; the base image URL descriptor then
@@ -19,7 +19,7 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Property;
 
 [EditorDescriptorRegistration(
 TargetType = typeof(Url),
-UIHint = "ContentPlatformVideo")]
+UIHint = "ContentPlatformImageUrl")]
 
 public class CymevexImageUrlEditorDescriptor : ImageUrlEditorDescriptor
 {
