@@ -113,12 +113,13 @@ public static class ServiceCollectionExtension
     }
 
     /// <summary>
-    /// A provider is built from services to read ProtectedModuleOptions.RootPath and the bound
-    /// CymevexOptions, which supply the script URL and the editor settings.
+    /// A provider is built from services, and disposed on return, to read
+    /// ProtectedModuleOptions.RootPath and the bound CymevexOptions, which supply the script URL
+    /// and the editor settings.
     /// </summary>
     public static void AddCymevexContentPlatformToTinyMCE(this TinyMceSettings tinySettings, IServiceCollection services)
     {
-        var provider = services.BuildServiceProvider();
+        using var provider = services.BuildServiceProvider();
         var rootPath = provider.GetInstance<ProtectedModuleOptions>().RootPath;
         var cymevexOptions = provider.GetInstance<IOptions<CymevexOptions>>().Value;
         var pluginName = typeof(CymevexOptions).Assembly.GetName().Name;

@@ -10,6 +10,7 @@ using EPiServer.Logging;
 using EPiServer.ServiceLocation;
 
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 
@@ -33,7 +34,7 @@ public class CymevexEvents : IDisposable
     /// Maps an event name to the object used as its key in the handler list, so adding, removing
     /// and raising by the same name reach the same handlers.
     /// </summary>
-    private readonly Dictionary<string, object> _eventKeys = new();
+    private readonly ConcurrentDictionary<string, object> _eventKeys = new();
     private EventHandlerList Events
     {
         get

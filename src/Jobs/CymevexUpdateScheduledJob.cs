@@ -242,7 +242,7 @@ public class CymevexUpdateScheduledJob : ScheduledJobBase
                     {
                         // Blocks on the async call. An ApiException caught here is logged and
                         // counted as one error, and processing moves to the next item.
-                        response = contentClient.GetContentAsync(asset_id).Result;
+                        response = contentClient.GetContentAsync(asset_id).GetAwaiter().GetResult();
                     }
                     catch (ApiException apiException)
                     {

@@ -334,10 +334,19 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Services
             // A null task stands for disabled sync, so it is left out of WhenAll below.
             var syncMetadataTask = _cymevexOptions.EnableMetadataSynchronization ? cymevexMediaHandler.SyncMetadataAsync(mediaData, asset) : null;
 
-            if (syncMetadataTask == null)
-                await Task.WhenAll(getMediaDataStreamTask, generateThumbnailTask);
-            else
-                await Task.WhenAll(getMediaDataStreamTask, generateThumbnailTask, syncMetadataTask);
+            try
+            {
+                if (syncMetadataTask == null)
+                    await Task.WhenAll(getMediaDataStreamTask, generateThumbnailTask);
+                else
+                    await Task.WhenAll(getMediaDataStreamTask, generateThumbnailTask, syncMetadataTask);
+            }
+            catch when (getMediaDataStreamTask.IsCompletedSuccessfully)
+            {
+                // The download succeeded but another task failed; its stream is released here.
+                await getMediaDataStreamTask.Result.DisposeAsync();
+                throw;
+            }
 
             // Result is safe to read here because WhenAll has already completed the task; the
             // await using disposes the download stream after it is copied into the blob.
