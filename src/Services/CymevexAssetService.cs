@@ -187,7 +187,9 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Services
             // The previous asset record is read before any changes, so the modification-date check
             // below compares against the state stored before this call.
             var oldPictureParkAsset = cymevexMedia.ToAsset<PictureParkAsset>();
-            var writableClone = ((IContent)cymevexMedia as MediaData)?.CreateWritableClone();
+            // The media as passed in is not changed below, so it keeps the old blobs.
+            var previousMediaData = (IContent)cymevexMedia as MediaData;
+            var writableClone = previousMediaData?.CreateWritableClone();
             var mediaData = writableClone as MediaData;
             cymevexMedia = mediaData as ICymevexMedia;
             if (mediaData != null && cymevexMedia != null)
@@ -202,8 +204,6 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Services
                 {
                     // Rebuild blob with new hash value; the old blobs are removed only once the
                     // new ones are saved
-                    var previousMediaData = (MediaData)mediaData.CreateWritableClone();
-
                     var mediaBlob = _blobFactory.CreateBlob(mediaData.BinaryDataContainer, asset.FileExtension);
                     // Asset data is copied onto the media before saving, so the new hash is stored
                     // and the next call with the same hash skips this branch.
