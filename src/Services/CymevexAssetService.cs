@@ -135,7 +135,7 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Services
             var eventArgs = new CymevexContentEventArgs { Content = mediaData, CymevexAsset = asset };
             // The downloaded event is raised only after the content is saved and mapped, so
             // handlers receive content that already has a ContentLink.
-            _cymevexEvents.RaiseCymevexEvent("ContentDownloadedEvent", this, eventArgs);
+            _cymevexEvents.RaiseCymevexEvent(CymevexEvents.ContentDownloadedEvent, this, eventArgs);
 
             var cymevexMediaHandler = _cymevexMediaHandlerResolver.Resolve(asset);
             var cymevexTinyMceTemplate = _cymevexTinyMceTemplateResolver.Resolve(cymevexMediaHandler.MediaType);
@@ -188,9 +188,8 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Services
             // below compares against the state stored before this call.
             var oldPictureParkAsset = cymevexMedia.ToAsset<PictureParkAsset>();
             // The media as passed in is not changed below, so it keeps the old blobs.
-            var previousMediaData = (IContent)cymevexMedia as MediaData;
-            var writableClone = previousMediaData?.CreateWritableClone();
-            var mediaData = writableClone as MediaData;
+            var previousMediaData = cymevexMedia as MediaData;
+            var mediaData = previousMediaData?.CreateWritableClone() as MediaData;
             cymevexMedia = mediaData as ICymevexMedia;
             if (mediaData != null && cymevexMedia != null)
             {
@@ -320,7 +319,7 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Services
             var eventArgs = new CymevexContentEventArgs { Content = mediaData, CymevexAsset = asset };
             // A false result from the downloading event means a handler cancelled, so the import
             // stops with OperationCanceledException before anything is downloaded or saved.
-            if (!_cymevexEvents.RaiseCymevexEvent("ContentDownloadingEvent", this, eventArgs))
+            if (!_cymevexEvents.RaiseCymevexEvent(CymevexEvents.ContentDownloadingEvent, this, eventArgs))
             {
                 _logger.LogWarning($"AddAssetAsync: OperationCanceled by ImageDownloadingEvent {eventArgs.CancelReason}");
                 throw new OperationCanceledException(eventArgs.CancelReason);
@@ -368,9 +367,8 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Services
             var client = _httpClientFactory.CreateClient();
             var response = await client.GetAsync(url);
             response.EnsureSuccessStatusCode();
-            var httpStream = await response.Content.ReadAsStreamAsync();
 
-            return httpStream;
+            return await response.Content.ReadAsStreamAsync();
         }
 
         private SaveAction GetSaveAction()
