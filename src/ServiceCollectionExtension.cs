@@ -38,7 +38,7 @@ public static class ServiceCollectionExtension
     {
         var logger = EPiServer.Logging.LogManager.GetLogger();
 
-        services.AddOptions<CymevexOptions>().BindConfiguration("ContentPlatform");
+        services.AddOptions<CymevexOptions>().BindConfiguration(CymevexOptions.ConfigurationSectionName);
 
         if (configureAction is not null)
         {

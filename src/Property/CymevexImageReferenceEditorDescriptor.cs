@@ -19,7 +19,7 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Property;
 
 [EditorDescriptorRegistration(
 TargetType = typeof(ContentReference),
-UIHint = "ContentPlatformImage")]
+UIHint = ContentPlatformUiHint.Image)]
 public class CymevexImageReferenceEditorDescriptor : ImageReferenceEditorDescriptor
 {
 	private readonly CymevexOptions _cymevexOptions;

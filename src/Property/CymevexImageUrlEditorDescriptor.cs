@@ -19,7 +19,7 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Property;
 
 [EditorDescriptorRegistration(
 TargetType = typeof(Url),
-UIHint = "ContentPlatformImageUrl")]
+UIHint = ContentPlatformUiHint.ImageUrl)]
 
 public class CymevexImageUrlEditorDescriptor : ImageUrlEditorDescriptor
 {

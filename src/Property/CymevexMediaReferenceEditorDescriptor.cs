@@ -17,7 +17,7 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Property;
 
 [EditorDescriptorRegistration(
 TargetType = typeof(ContentReference),
-UIHint = "ContentPlatformMedia")]
+UIHint = ContentPlatformUiHint.Media)]
 public class CymevexMediaReferenceEditorDescriptor : MediaReferenceEditorDescriptor
 {
 	private readonly CymevexOptions _cymevexOptions;

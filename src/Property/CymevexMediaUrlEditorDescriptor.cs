@@ -18,7 +18,7 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Property;
 
 [EditorDescriptorRegistration(
 TargetType = typeof(Url),
-UIHint = "ContentPlatformMediaUrl")]
+UIHint = ContentPlatformUiHint.MediaUrl)]
 public class CymevexMediaUrlEditorDescriptor : MediaUrlEditorDescriptor
 {
 	private readonly CymevexOptions _cymevexOptions;

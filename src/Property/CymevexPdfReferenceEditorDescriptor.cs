@@ -18,7 +18,7 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Property;
 
 [EditorDescriptorRegistration(
 TargetType = typeof(ContentReference),
-UIHint = "ContentPlatformPdf")]
+UIHint = ContentPlatformUiHint.Pdf)]
 public class CymevexPdfReferenceEditorDescriptor : MediaReferenceEditorDescriptor
 {
 	private readonly CymevexOptions _cymevexOptions;

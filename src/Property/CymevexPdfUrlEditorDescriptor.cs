@@ -17,7 +17,7 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Property;
 
 [EditorDescriptorRegistration(
 TargetType = typeof(Url),
-UIHint = "ContentPlatformPdfUrl")]
+UIHint = ContentPlatformUiHint.PdfUrl)]
 public class CymevexPdfUrlEditorDescriptor : MediaUrlEditorDescriptor
 {
 	private readonly CymevexOptions _cymevexOptions;

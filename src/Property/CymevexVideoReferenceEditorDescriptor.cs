@@ -18,7 +18,7 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Property;
 
 [EditorDescriptorRegistration(
 TargetType = typeof(ContentReference),
-UIHint = "ContentPlatformVideo")]
+UIHint = ContentPlatformUiHint.Video)]
 public class CymevexVideoReferenceEditorDescriptor : VideoReferenceEditorDescriptor
 {
 	private readonly CymevexOptions _cymevexOptions;

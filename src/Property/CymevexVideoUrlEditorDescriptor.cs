@@ -17,7 +17,7 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Property;
 
 [EditorDescriptorRegistration(
 TargetType = typeof(Url),
-UIHint = "ContentPlatformVideoUrl")]
+UIHint = ContentPlatformUiHint.VideoUrl)]
 public class CymevexVideoUrlEditorDescriptor : VideoUrlEditorDescriptor
 {
 	private readonly CymevexOptions _cymevexOptions;

@@ -21,7 +21,7 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Property;
 TargetType = typeof(XhtmlString),
 EditorDescriptorBehavior = EPiServer.Shell.ObjectEditing.EditorDescriptors.EditorDescriptorBehavior.PlaceLast)]
 [EPiServer.Shell.ObjectEditing.EditorDescriptors.EditorDescriptorRegistration(
-UIHint = "ContentPlatformXhtmlString",
+UIHint = ContentPlatformUiHint.XhtmlString,
 TargetType = typeof(XhtmlString),
 EditorDescriptorBehavior = EPiServer.Shell.ObjectEditing.EditorDescriptors.EditorDescriptorBehavior.PlaceLast)]
 public class CymevexXhtmlStringEditorDescriptor : XhtmlStringEditorDescriptor
