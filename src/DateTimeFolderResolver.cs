@@ -35,8 +35,8 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely
             // If someone is getting the searchimages from the AssetsPan, we need to update the asset folder, but keep within the cymevex folders.
             if (!string.IsNullOrEmpty(contentid))
             {
-                ContentReference contentFoler = new ContentReference(contentid);
-                if (_contentRepository.TryGet<ContentFolder>(contentFoler, out var result))
+                ContentReference contentFolder = new ContentReference(contentid);
+                if (_contentRepository.TryGet<ContentFolder>(contentFolder, out var result))
                 {
                     return result.ContentLink;
                 }

@@ -229,9 +229,9 @@ public class CymevexUpdateScheduledJob : ScheduledJobBase
                     // Uses the content id of the first output of the first content selection. If
                     // either list is empty, the item is skipped without being counted as changed
                     // or failed.
-                    var asset_id = cymevexAsset.ContentSelections.FirstOrDefault()?.Outputs.FirstOrDefault()?.ContentId;
+                    var assetId = cymevexAsset.ContentSelections.FirstOrDefault()?.Outputs.FirstOrDefault()?.ContentId;
 
-                    if (asset_id == null)
+                    if (assetId == null)
                     {
                         // Asset does not exist in Cymevex
                         continue;
@@ -242,7 +242,7 @@ public class CymevexUpdateScheduledJob : ScheduledJobBase
                     {
                         // Blocks on the async call. An ApiException caught here is logged and
                         // counted as one error, and processing moves to the next item.
-                        response = contentClient.GetContentAsync(asset_id).GetAwaiter().GetResult();
+                        response = contentClient.GetContentAsync(assetId).GetAwaiter().GetResult();
                     }
                     catch (ApiException apiException)
                     {
@@ -251,7 +251,7 @@ public class CymevexUpdateScheduledJob : ScheduledJobBase
                         continue;
                     }
 
-                    var identifier = cymevexAsset.ConstructExternalIdentifier(asset_id);
+                    var identifier = cymevexAsset.ConstructExternalIdentifier(assetId);
                     // Finds the content, if any, already mapped to this asset's external
                     // identifier.
                     var mappedId = identityMappingService.Get(identifier);

@@ -13,10 +13,10 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Property
     {
         public static CymevexConfigurationAttribute GetPropertyAttributes(IContent media, string propertyName)
         {
-            var property = media.GetType().GetMembers(BindingFlags.Instance | BindingFlags.Public).Where(x => x.Name == propertyName).ToList();
-            for (var i = 0; i < property.Count; i++)
+            var members = media.GetType().GetMembers(BindingFlags.Instance | BindingFlags.Public).Where(x => x.Name == propertyName).ToList();
+            for (var i = 0; i < members.Count; i++)
             {
-                return property[i].GetCustomAttributes<CymevexConfigurationAttribute>().FirstOrDefault();
+                return members[i].GetCustomAttributes<CymevexConfigurationAttribute>().FirstOrDefault();
             }
             return null;
         }

@@ -29,13 +29,13 @@ internal static class CymevexAssetExtensions
     }
 
     /// <summary>
-    /// The id comes from the assetid argument, not from the asset object, so a caller can pass an
+    /// The id comes from the assetId argument, not from the asset object, so a caller can pass an
     /// id read from a nested selection output.
     /// </summary>
-    internal static Uri ConstructExternalIdentifier(this PictureParkAsset asset, string assetid)
+    internal static Uri ConstructExternalIdentifier(this PictureParkAsset asset, string assetId)
     {
         ArgumentNullException.ThrowIfNull(nameof(asset));
 
-        return MappedIdentity.ConstructExternalIdentifier("Cymevex.ContentPlatform", assetid);
+        return MappedIdentity.ConstructExternalIdentifier("Cymevex.ContentPlatform", assetId);
     }
 }

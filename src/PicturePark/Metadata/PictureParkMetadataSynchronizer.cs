@@ -52,13 +52,13 @@ public class PictureParkMetadataSynchronizer : IMetadataSynchronizer
             return;
         }
 
-        PictureParkContentSelection? picturePartAsset;
+        PictureParkContentSelection? pictureParkContent;
 
         try
         {
             // Only ApiException is caught here; any other exception from the client propagates to
             // the caller.
-            picturePartAsset = await _contentClient.GetContentAsync(asset.ContentId);
+            pictureParkContent = await _contentClient.GetContentAsync(asset.ContentId);
         }
         catch (ApiException ex)
         {
@@ -67,7 +67,7 @@ public class PictureParkMetadataSynchronizer : IMetadataSynchronizer
         }
 
         // Also covers a null result from the client.
-        if (picturePartAsset?.Metadata == null)
+        if (pictureParkContent?.Metadata == null)
         {
             _logger.LogInformation("No metadata found in the Picture Park content {0} for metadata synchronization.",
                 asset.ContentId);
@@ -84,8 +84,8 @@ public class PictureParkMetadataSynchronizer : IMetadataSynchronizer
             var contentSelection = pictureParkAsset.ContentSelections.FirstOrDefault();
             if (contentSelection != null)
             {
-                contentSelection.Metadata = picturePartAsset.Metadata;
-                pictureParkAsset.Audit.ModificationDate = picturePartAsset.Audit.ModificationDate;
+                contentSelection.Metadata = pictureParkContent.Metadata;
+                pictureParkAsset.Audit.ModificationDate = pictureParkContent.Audit.ModificationDate;
                 // Serialized with default JsonSerializer options, unlike the extension methods,
                 // which take options from their caller.
                 cymevexMedia.CymevexJson = JsonSerializer.Serialize(pictureParkAsset);
@@ -119,7 +119,7 @@ public class PictureParkMetadataSynchronizer : IMetadataSynchronizer
             // InvalidCastException are handled this way.
             try
             {
-                var value = GetPropertyValue(picturePartAsset.Metadata, keyValuePair.Value, propertyData);
+                var value = GetPropertyValue(pictureParkContent.Metadata, keyValuePair.Value, propertyData);
                 // A path that resolves to nothing yields null, which is assigned as it is.
                 propertyData.Value = value;
             }
