@@ -219,7 +219,7 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely
         /// </summary>
         internal static string CymevexMediaUrl(ICymevexMedia cymevexMedia, Func<ICymevexMedia, MediaOptions, string> getCdnUrl, object options = null, bool useInternalUrl = false)
         {
-            if ((cymevexMedia as IContent) is not IContent content)
+            if (cymevexMedia is not IContent content)
             {
                 return string.Empty;
             }

@@ -8,7 +8,6 @@ using EPiServer.ServiceLocation;
 using EPiServer.Shell;
 using EPiServer.Shell.Modules;
 using Cymevex.ContentPlatform.Plugins.Optimizely.Configuration;
-using Microsoft.Extensions.Configuration;
 
 namespace Cymevex.ContentPlatform.Plugins.Optimizely
 {
@@ -16,7 +15,6 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely
     {
         public ImageDownloadModuleViewModel(ShellModule shellModule, IClientResourceService clientResourceService) : base(shellModule, clientResourceService)
         {
-            var config = ServiceLocator.Current.GetInstance<IConfiguration>();
             var options = ServiceLocator.Current.GetInstance<ICymevexOptionsManager>().GetCurrentOptions();
 
             pluginversion = VersionResolver.Resolve(true);

@@ -78,8 +78,6 @@ namespace Cymevex.ContentPlatform.Plugins.Optimizely.Controllers
                 
                 _logger.LogInformation($"Webhook received, body length: {body.Length}");
 
-                var signatureHeader = HttpContext.Request.Headers["X-Cymevex-Webhook-Signature"].FirstOrDefault();
-
                 var eventType = "asset.updated"; //Cymevex send only Asset changed
 
                 var counter = 0;

@@ -184,7 +184,7 @@ public class CymevexUpdateScheduledJob : ScheduledJobBase
             return "No files from Cymevex found";
         }
 
-        var lastProcessedMediaName = (string?)null;
+        string? lastProcessedMediaName = null;
 
         allAssetsCount = foundMediasAcrossSite.Count();
 
@@ -277,7 +277,7 @@ public class CymevexUpdateScheduledJob : ScheduledJobBase
                     // skips the normal add-or-update step for this item.
                     if (mappedId != null && mappedId.ContentLink.ID != cymevexMediaClone.ContentLink.ID)
                     {
-                        if (cymevexAssetService.CheckAndUpdate(cymevexAssetData, media).Result == true)
+                        if (cymevexAssetService.CheckAndUpdate(cymevexAssetData, media).Result)
                         {
                             errorMessages = errorMessages + $" - {lastProcessedMediaName} {cymevexMediaClone.ContentLink.ID} is a duplicate of {mappedId.ContentLink.ID}. ";
                             totalChanged++;
@@ -302,7 +302,7 @@ public class CymevexUpdateScheduledJob : ScheduledJobBase
                 // item does not end the run.
                 errorMessages = errorMessages + " Error 1 - " + lastProcessedMediaName + " " + ex.Message;
 
-                Logger.Error($"Error during Cymevex asset synchronization " + media.CymevexUrl, ex);
+                Logger.Error("Error during Cymevex asset synchronization " + media.CymevexUrl, ex);
             }
 
             // Reports progress after each item that was not skipped by a continue.

@@ -21,7 +21,7 @@ internal static class PictureParkOutputExtensions
     /// </summary>
     public static ICymevexAsset ToCymevexAsset(this PictureParkContentSelection pictureParkAsset, PictureParkOutputContent outputContent, JsonSerializerOptions jsonSerializerOptions)
     {
-        var asset = new CymevexAsset
+        return new CymevexAsset
         {
             Id = pictureParkAsset.Id,
             ContentId = outputContent.DownloadContent.ContentId,
@@ -39,7 +39,6 @@ internal static class PictureParkOutputExtensions
             ModifiedDate = pictureParkAsset?.Audit?.ModificationDate,
             Json = JsonSerializer.Serialize(new PictureParkAsset { Id = pictureParkAsset.Id, Audit = pictureParkAsset.Audit, ContentSelections = new[] { pictureParkAsset } }, jsonSerializerOptions)
         };
-        return asset;
     }
 
     /// <summary>
@@ -48,7 +47,7 @@ internal static class PictureParkOutputExtensions
     /// </summary>
     public static ICymevexAsset ToCymevexAsset(this PictureParkAsset? pictureParkAsset, PictureParkOutputContent outputContent, JsonSerializerOptions jsonSerializerOptions)
     {
-        var asset = new CymevexAsset
+        return new CymevexAsset
         {
             Id = pictureParkAsset.Id,
             ContentId = outputContent.DownloadContent.ContentId,
@@ -66,6 +65,5 @@ internal static class PictureParkOutputExtensions
             ModifiedDate = pictureParkAsset?.Audit?.ModificationDate,
             Json = JsonSerializer.Serialize(pictureParkAsset, jsonSerializerOptions)
         };
-        return asset;
     }
 }

@@ -316,7 +316,7 @@ public class PictureParkMetadataSynchronizer : IMetadataSynchronizer
             // A JSON object is returned as the JsonElement itself. A string may become a DateTime,
             // and a number becomes int when it fits and double otherwise. The default arm covers
             // Undefined by returning the raw text.
-            var value = jsonElement.ValueKind switch
+            return jsonElement.ValueKind switch
             {
                 JsonValueKind.Object => jsonElement,
                 JsonValueKind.Array => ParseArray(jsonElement),
@@ -327,8 +327,6 @@ public class PictureParkMetadataSynchronizer : IMetadataSynchronizer
                 JsonValueKind.Null => null,
                 _ => jsonElement.GetRawText()
             };
-
-            return value;
         }
 
         // A collected list is converted item by item and then typed by its first item: [1, 2]
@@ -373,12 +371,10 @@ public class PictureParkMetadataSynchronizer : IMetadataSynchronizer
             switch (element.ValueKind)
             {
                 case JsonValueKind.String:
-                    var value = ParseString(element);
-                    list.Add(value);
+                    list.Add(ParseString(element));
                     break;
                 case JsonValueKind.Number:
-                    var number = ParseNumber(element);
-                    list.Add(number);
+                    list.Add(ParseNumber(element));
                     break;
                 default:
                     list.Add(element);
@@ -390,9 +386,9 @@ public class PictureParkMetadataSynchronizer : IMetadataSynchronizer
         {
             return list[0] switch
             {
-                int when list.All(item => item is int) => list.ToArray().Cast<int>().ToArray(),
+                int when list.All(item => item is int) => list.Cast<int>().ToArray(),
                 int or double when list.All(item => item is int or double) => list.Select(item => Convert.ToDouble(item)).ToArray(),
-                string => list.ToArray().Cast<string>().ToArray(),
+                string => list.Cast<string>().ToArray(),
                 _ => list.ToArray()
             };
         }
