@@ -12,7 +12,7 @@ using PicturePark.Common.Serializers.SourceGenerators.Metadata;
 namespace Cymevex.ContentPlatform.Plugins.Optimizely.PicturePark;
 
 /// <summary>
-/// Picturepark Asset Object - Used to prase response and facilitate controllers
+/// Picturepark Asset Object - Used to parse response and facilitate controllers
 /// </summary>
 public record PictureParkAsset
 {
