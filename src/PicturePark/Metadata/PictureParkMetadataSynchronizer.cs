@@ -341,18 +341,7 @@ public class PictureParkMetadataSynchronizer : IMetadataSynchronizer
             {
                 newList.Add(ConvertToClrValue(item));
             }
-            if (newList.Count > 0)
-            {
-                return newList[0] switch
-                {
-                    int when newList.All(item => item is int) => newList.Cast<int>().ToArray(),
-                    int or double when newList.All(item => item is int or double) => newList.Select(item => Convert.ToDouble(item)).ToArray(),
-                    string => newList.Cast<string>().ToArray(),
-                    _ => newList.ToArray()
-                };
-            }
-            // An empty list becomes an empty object[].
-            return newList.ToArray();
+            return ToTypedArray(newList);
         }
 
         return obj;
@@ -382,6 +371,15 @@ public class PictureParkMetadataSynchronizer : IMetadataSynchronizer
             }
         }
 
+        return ToTypedArray(list);
+    }
+
+    /// <summary>
+    /// Types a list of converted items by its first item, as ConvertToClrValue describes; an empty
+    /// list becomes an empty object[].
+    /// </summary>
+    private static object ToTypedArray(List<object> list)
+    {
         if (list.Count > 0)
         {
             return list[0] switch
